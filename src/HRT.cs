@@ -40,7 +40,7 @@ public class HRT
 	/// delegate type.
 	/// </summary>
 	[MarkerForInjection]
-	public delegate void pMessageHandler([MarshalAs(UnmanagedType.U1)] byte DeviceNr, object pContext);
+	public delegate void pMessageHandler([MarshalAs(UnmanagedType.U1)] byte DeviceNr, IntPtr pContext);
 
 	// -----------------------------------------------------------------------------
 	//  Import DLL
@@ -68,7 +68,7 @@ public class HRT
 	[DllImport(DLL_LOCATION)]		public static extern byte isHART_CloseDevice(byte DeviceNr);
 	[DllImport(DLL_LOCATION,
 				CallingConvention=CallingConvention.Cdecl)]		public static extern byte isHART_GetDriverConfiguration(byte	DeviceNr, [Out] DeviceInfo_type pInfo);
-	[DllImport(DLL_LOCATION)]		public static extern byte isHART_SetDriverConfiguration(byte DeviceNr,DeviceInfo_type pInfo, Object pData);
+	[DllImport(DLL_LOCATION)]		public static extern byte isHART_SetDriverConfiguration(byte DeviceNr,DeviceInfo_type pInfo, IntPtr pData);
 	[DllImport(DLL_LOCATION,
 				CallingConvention=CallingConvention.Cdecl)]		public static extern byte isHART_AttachedDevices(byte flag, [Out] DeviceInfo_type pInfo);
 	[DllImport(DLL_LOCATION)]		public static extern byte isHART_NotifyPnP(IntPtr hEvent, byte flag);
@@ -80,7 +80,7 @@ public class HRT
 	/// calls it.
 	/// </summary>
 	[DllImport(DLL_LOCATION,
-				CallingConvention=CallingConvention.Cdecl)]		public static extern byte isHART_StartMessageHandler(byte DeviceNr, pMessageHandler CallbackFunc, [In, Out] Object pContext);
+				CallingConvention=CallingConvention.Cdecl)]		public static extern byte isHART_StartMessageHandler(byte DeviceNr, pMessageHandler CallbackFunc, [In, Out] IntPtr pContext);
 
 	// -----------------------------------------------------------------------------
 	// Constant decleration
