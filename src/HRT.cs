@@ -56,7 +56,7 @@ public class HRT
 						[In] byte	nLength, [In]	byte[]	pSendBuffer);
 	[DllImport(DLL_LOCATION)]		public static extern byte isHART_SetParam(byte DeviceNr, byte nNrOfRetries);
 	[DllImport(DLL_LOCATION,
-				CallingConvention=CallingConvention.Cdecl)]		public static extern byte isHART_GetParam(byte DeviceNr, [Out] byte pNrOfRetries);
+				CallingConvention=CallingConvention.Cdecl)]		public static extern byte isHART_GetParam(byte DeviceNr, out byte pNrOfRetries);
 	/// <summary>
 	/// pLength is passed by reference; the receive buffer is marshalled in and out so the DLL's
 	/// writes into it reach the managed array.

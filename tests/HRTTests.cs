@@ -111,4 +111,15 @@ public class HRTTests
 		Assert.Equal(new[] { ((byte)4, new IntPtr(42), HAMA_PRIM_TRANSMIT_CON_POS) }, calls);
 		Assert.Equal(HART_NO_ERROR, isHART_CloseDevice(4));
 	}
+
+	[Fact]
+	public void RetriesAreKeptOnAnOpenDevice()
+	{
+		Open(5);
+		Assert.Equal(HART_NO_ERROR, isHART_SetParam(5, 3));
+		Assert.Equal(HART_NO_ERROR, isHART_GetParam(5, out byte retries));
+		Assert.Equal(3, retries);
+		Assert.Equal(HART_NO_ERROR, isHART_CloseDevice(5));
+		Assert.Equal(HART_DEVICE_NOT_INITIALIZED, isHART_SetParam(5, 3));
+	}
 }
